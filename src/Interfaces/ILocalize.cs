@@ -1,0 +1,11 @@
+using System.Globalization;
+
+namespace IxneLio.Interfaces
+{
+	public interface ILocalize
+	{
+		CultureInfo GetCurrentCultureInfo();
+
+		void SetLocale(CultureInfo ci);
+	}
+}

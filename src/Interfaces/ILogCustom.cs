@@ -1,0 +1,7 @@
+namespace IxneLio.Interfaces
+{
+	public interface ILogCustom
+	{
+		void LogCustom(string text);
+	}
+}

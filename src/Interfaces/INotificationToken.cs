@@ -1,0 +1,7 @@
+namespace IxneLio.Interfaces
+{
+	public interface INotificationToken
+	{
+		string GetNotificationCode();
+	}
+}

@@ -1,0 +1,7 @@
+namespace IxneLio.Interfaces
+{
+	public interface IToastCustom
+	{
+		void ToastCustom(string text);
+	}
+}

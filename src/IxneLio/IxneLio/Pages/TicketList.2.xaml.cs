@@ -1,0 +1,8 @@
+using Xamarin.Forms;
+
+namespace IxneLio.Pages
+{
+    public partial class TicketList : ContentPage
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace IxneLio.Utils
+{
+	public class CustomEntry : Entry
+	{
+		public CustomEntry ()
+		{
+		}
+	}
+}
