@@ -1,16 +1,12 @@
 using System.Linq;
 using Xamarin.Forms;
-using IxneLio.Models.Request.Payment;
+using Xamarin.Forms.Xaml;
 using System.Net.Http;
-using IxneLio.Models.Request;
 using System.Net.Http.Headers;
-using IxneLio.Models.Response.Payment;
 using Newtonsoft.Json;
 using IxneLio.Models;
 using Plugin.Settings.Abstractions;
 using Plugin.Settings;
-using IxneLio.Services;
-using IxneLio.Cells;
 using IxneLio.Extensions;
 using FFImageLoading.Forms;
 using Xamarin.Forms.Internals;
@@ -27,11 +23,6 @@ namespace IxneLio.Pages
 		private ListView listViewExpired;
 		private AbsoluteLayout activityIndicatorContainer;
 		private ActivityIndicator activityIndicator;
-
-		public TicketList ()
-		{
-			InitializeComponent ();
-		}
 
 		private void InitializeComponent ()
 		{
@@ -167,10 +158,7 @@ namespace IxneLio.Pages
 			listView.Refreshing += OnRefresh;
 			listView.ItemTapped += listView_ItemTapped;
 			var ticketTemplate = new DataTemplate ();
-			((IDataTemplate)ticketTemplate).LoadTemplate = new aw {
-				parentValues = new object[] { ticketTemplate, listView, container, root, this },
-				root = this
-			}.LoadDataTemplate;
+			((IDataTemplate)ticketTemplate).LoadTemplate = new TicketCellTemplate ().LoadDataTemplate;
 			listView.ItemTemplate = ticketTemplate;
 			container.Children.Add (listView);
 
@@ -186,10 +174,7 @@ namespace IxneLio.Pages
 			listViewExpired.Refreshing += OnRefresh;
 			listViewExpired.ItemTapped += listViewExpired_ItemTapped;
 			var expiredTemplate = new DataTemplate ();
-			((IDataTemplate)expiredTemplate).LoadTemplate = new ax {
-				parentValues = new object[] { expiredTemplate, listViewExpired, container, root, this },
-				root = this
-			}.LoadDataTemplate;
+			((IDataTemplate)expiredTemplate).LoadTemplate = new TicketCellTemplate ().LoadDataTemplate;
 			listViewExpired.ItemTemplate = expiredTemplate;
 			container.Children.Add (listViewExpired);
 			root.Children.Add (container);

@@ -13,7 +13,7 @@ namespace IxneLio.Utils
 {
 	static class HttpUtils
 	{
-		public const string BaseUrl = "https://api.wallet.example/mobilewallet/";
+		public static readonly string BaseUrl = Environment.GetEnvironmentVariable("IXNELIO_API_URL") ?? "https://api.wallet.example/mobilewallet/";
 		public const string ApplicationToken = "YOUR_APPLICATION_TOKEN";
 
 		private static HttpClient BuildHttpClient ()

@@ -105,7 +105,7 @@ namespace IxneLio.Pages
 
 			AppDataUtils.SaveAppData("userToken", deviceAddress);
 
-			ApiUpdateUserResponse response = await ApiManager.UpdateUser(
+			UpdateUserResponse response = await ApiManager.UpdateUser(
 				applicationUser.WalletUserToken,
 				applicationUser.ApplicationUserId,
 				applicationUser.ApplicationTokenId,
@@ -183,7 +183,7 @@ namespace IxneLio.Pages
 
 				try
 				{
-					ticketsShowedId = AppDataUtils.GetAppData<List<int>>(KEY_SHOWED_TICKETS);
+					ticketsShowedId = AppDataUtils.GetAppData<List<int>>(KEY_SHOWED_TICKETS) ?? new List<int>();
 				}
 				catch (KeyNotFoundException) { }
 

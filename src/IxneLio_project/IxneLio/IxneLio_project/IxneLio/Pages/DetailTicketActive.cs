@@ -1,6 +1,4 @@
-using FFImageLoading;
 using FFImageLoading.Forms;
-using FFImageLoading.Transformations;
 using IxneLio.Models;
 using IxneLio.Pages.Popup;
 using IxneLio.Resx;

@@ -1,0 +1,17 @@
+using System;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace IxneLio.Extensions
+{
+	[ContentProperty("Source")]
+	public class ImageResourceExtension : IMarkupExtension
+	{
+		public string Source { get; set; }
+
+		public object ProvideValue(IServiceProvider serviceProvider)
+		{
+			return ImageSource.FromResource(Source, typeof(ImageResourceExtension).Assembly);
+		}
+	}
+}

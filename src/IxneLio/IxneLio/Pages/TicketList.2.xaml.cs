@@ -1,8 +1,0 @@
-using Xamarin.Forms;
-
-namespace IxneLio.Pages
-{
-    public partial class TicketList : ContentPage
-    {
-    }
-}
