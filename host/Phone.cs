@@ -90,14 +90,20 @@ namespace IxneLio.Host
             var arg = parts.Length > 1 ? parts[1] : null;
             try
             {
+                var alert = Alert;
+                if (alert != null && word == "back") word = "cancel";
+                if (alert != null && word is not ("" or "quit" or "notify" or "ok" or "cancel"))
+                {
+                    Output.WriteLine("Prima rispondi all'avviso: ok / cancel");
+                    return true;
+                }
                 switch (word)
                 {
                     case "": return true;
                     case "quit": return false;
-                    case "ok":
-                    case "cancel":
-                        if (Alert == null) Output.WriteLine("Nessun avviso aperto");
-                        else MainThread.Invoke(() => Alert.Pending?.Answer(word == "ok"));
+                    case "ok" or "cancel":
+                        if (alert == null) Output.WriteLine("Nessun avviso aperto");
+                        else MainThread.Invoke(() => alert.Answer(word == "ok"));
                         return true;
                     case "tab" when int.TryParse(arg, out var t) && tabs != null && t >= 1 && t <= tabs.Children.Count:
                         var tp = tabs;
@@ -139,7 +145,8 @@ namespace IxneLio.Host
 
         public void Tap(string what)
         {
-            var it = Find(what, i => i.Tap != null, i => i.Text);
+            if (Alert != null) throw new InvalidOperationException("Avviso aperto:\n" + Render());
+            var it = Find(what, i => i.Tap != null);
             MainThread.Invoke(it.Tap);
             Settle();
             Render();
@@ -147,7 +154,7 @@ namespace IxneLio.Host
 
         public void Type(string what, string text)
         {
-            var it = Find(what, i => i.Entry != null, i => i.Text);
+            var it = Find(what, i => i.Entry != null);
             MainThread.Invoke(() => it.Entry.Text = text);
             Settle();
             Render();
@@ -161,12 +168,12 @@ namespace IxneLio.Host
             Render();
         }
 
-        Item Find(string what, Func<Item, bool> kind, Func<Item, string> text)
+        Item Find(string what, Func<Item, bool> kind)
         {
             Render();
             var found = items.Where(kind).ToList();
             return found.FirstOrDefault(i => i.El?.StyleId == what)
-                ?? found.FirstOrDefault(i => text(i)?.Contains(what, StringComparison.OrdinalIgnoreCase) == true)
+                ?? found.FirstOrDefault(i => i.Text?.Contains(what, StringComparison.OrdinalIgnoreCase) == true)
                 ?? throw new InvalidOperationException($"Non trovo '{what}' sullo schermo:\n{Screen}");
         }
 
@@ -209,8 +216,8 @@ namespace IxneLio.Host
             if (alert != null)
             {
                 sb.AppendLine("+" + new string('-', 43));
-                if (!string.IsNullOrEmpty(alert.Title)) sb.AppendLine("| " + alert.Title);
-                if (!string.IsNullOrEmpty(alert.Message)) sb.AppendLine("| " + alert.Message);
+                foreach (var text in new[] { alert.Title, alert.Message }.Where(t => !string.IsNullOrEmpty(t)))
+                    foreach (var l in text.Split('\n')) sb.AppendLine("| " + l.TrimEnd('\r'));
                 sb.AppendLine($"| ok = {alert.Accept}" + (alert.Cancel != null ? $"   cancel = {alert.Cancel}" : ""));
                 sb.AppendLine("+" + new string('-', 43));
             }
