@@ -122,13 +122,6 @@ public static class WalletServer
         return app;
     }
 
-    // Drops every session token: the next call with an old token gets 401 (an expired session).
-    public static void ExpireSessions(WebApplication app)
-    {
-        var store = app.Services.GetRequiredService<Store>();
-        lock (store) store.Sessions.Clear();
-    }
-
     static IResult Ok(HttpContext ctx, object data = null, int count = -1)
     {
         ctx.Items["result"] = "ok";
