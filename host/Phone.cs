@@ -83,7 +83,7 @@ namespace IxneLio.Host
         public bool Execute(string line)
         {
             line = (line ?? "").Trim();
-            if (AskingContact) { book.Answer(line); return true; }
+            if (AskingContact) { book.Answer(line == "cancel" ? null : line); return true; }
             if (Closed) return false;
             var parts = line.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
             var word = parts.Length > 0 ? parts[0].ToLowerInvariant() : "";
@@ -283,7 +283,7 @@ namespace IxneLio.Host
             e.LogicalChildren.Where(c => c is not VisualElement v || v.IsVisible).SelectMany(c => Descendants(c).Prepend(c));
 
         static IEnumerable<string> Labels(Element e) =>
-            Descendants(e).OfType<Label>().Select(l => l.Text).Where(t => !string.IsNullOrEmpty(t));
+            Descendants(e).Prepend(e).OfType<Label>().Select(l => l.Text).Where(t => !string.IsNullOrEmpty(t));
 
         static string ImageName(Element e)
         {

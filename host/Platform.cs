@@ -42,7 +42,7 @@ namespace IxneLio.Host
         public Task<string> ChooseContact()
         {
             asking = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
-            output.WriteLine("Rubrica: scrivi il numero del contatto");
+            output.WriteLine("Rubrica: scrivi il numero del contatto (cancel = chiudi)");
             return asking.Task;
         }
         public void Answer(string number) => Interlocked.Exchange(ref asking, null)?.SetResult(number);

@@ -101,7 +101,7 @@ namespace IxneLio.Controls
 				titleLabel.Opacity = 1;
 				hintLabel.Opacity = 0;
 			}
-			OnValueChanged(this, e.OldTextValue, e.NewTextValue);
+			SetValue(ValueProperty, e.NewTextValue);
 		}
 
 	}

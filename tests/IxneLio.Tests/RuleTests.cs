@@ -56,12 +56,19 @@ namespace IxneLio.Tests
 			Assert.IsType<Register>(phone.TopPage);
 		}
 
-		[Fact]
-		public void Transfer_ChecksNumberAndUnknownReceiver()
+		[Theory]
+		[InlineData(false)]
+		[InlineData(true)]
+		public void Transfer_ChecksNumberAndUnknownReceiver(bool ios)
 		{
-			var phone = LoggedIn();
+			var phone = LoggedIn(Mario, ios);
 			phone.Tap("Leonardo");
 			phone.Tap("transfertButton");
+			phone.Tap("contactsButton");
+			phone.Execute("cancel");
+			phone.Settle();
+			phone.Tap("tranfertButton");
+			AssertAlert(phone, "non è valido");
 			phone.Type("telephoneEntry", "+39 12");
 			phone.Tap("tranfertButton");
 			AssertAlert(phone, "non è valido");

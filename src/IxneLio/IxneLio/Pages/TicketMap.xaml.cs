@@ -49,6 +49,11 @@ namespace IxneLio.Pages
         private async System.Threading.Tasks.Task DisplayMap(string address)
         {
             var approximateLocations = (await geocoder.GetPositionsForAddressAsync(address)).ToList();
+            if (approximateLocations.Count == 0)
+            {
+                await DisplayAlert("Errore", AppResources.errore_mappa, "OK");
+                return;
+            }
 
             double latitude = 0;
             double longitude = 0;

@@ -43,7 +43,7 @@ namespace IxneLio.Pages.Popup
             ApplicationUser appUser = AppDataUtils.GetCurrentApplicationUser();
 
             //setup phone number
-            string phoneNumber = telephoneEntry.Value;
+            string phoneNumber = telephoneEntry.Value ?? "";
             phoneNumber = phoneNumber.Replace(" ", "").Replace("+39", "");
 
             if (!ValidationUtils.IsPhoneNumber(phoneNumber))

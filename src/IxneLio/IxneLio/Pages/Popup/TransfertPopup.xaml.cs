@@ -37,7 +37,7 @@ namespace IxneLio.Pages.Popup
 		async void tranfertButton_Clicked (object sender, EventArgs e)
 		{
 			ApplicationUser ApplicationUser = AppDataUtils.GetCurrentApplicationUser ();
-			string phoneNumber = telephoneEntry.Value;
+			string phoneNumber = telephoneEntry.Value ?? "";
 			phoneNumber = phoneNumber.Replace (" ", "").Replace("+39", "");
 			if (!ValidationUtils.IsPhoneNumber (phoneNumber)) {
 				await DisplayAlert (AppResources.errore, AppResources.numero_non_valido, "OK");
