@@ -44,12 +44,12 @@ namespace IxneLio.Pages
             this.ticket = ticket;
             BindingContext = ticket;
 
-            if (expired || ticket.TicketStatusId == 4 || ticket.TicketStatusId == 6 || ticket.TicketStatusId == 12 || ticket.TicketTransferStatusId == 5 || ticket.TicketTransferStatusId == 4)
+            if (expired || ticket.TicketStatusId == (int)TicketStatusEnum.Used || ticket.TicketStatusId == (int)TicketStatusEnum.UsedAlt || ticket.TicketStatusId == (int)TicketStatusEnum.Cancelled || ticket.TicketTransferStatusId == (int)TicketStatusTransferEnum.Refused || ticket.TicketTransferStatusId == (int)TicketStatusTransferEnum.Transferred)
             {
                 transfertButton.IsVisible = false; qrCodeContainer.IsVisible = false;
                 imageContainer.IsVisible = false;
             }
-            else if (ticket.TicketTransferStatusId == 6)
+            else if (ticket.TicketTransferStatusId == (int)TicketStatusTransferEnum.Pending)
             {
                 accettaRifiutaContainer.IsVisible = true;
                 transfertButton.IsVisible = false;
@@ -59,7 +59,7 @@ namespace IxneLio.Pages
             }
             else
             {
-                if (ticket.TicketTransferStatusId == 3)
+                if (ticket.TicketTransferStatusId == (int)TicketStatusTransferEnum.InTransfer)
                 {
                     inTransfer = true;
                     transfertButton.Text = AppResources.annulla_trasferimento;

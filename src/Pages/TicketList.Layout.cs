@@ -81,7 +81,7 @@ namespace IxneLio.Pages
 				}
 			};
 			var logo = new CachedImage {
-				Source = (ImageSource)((IMarkupExtension)new ImageResourceExtension { Source = "IxneLio.Assets.images.iconIxnelio.png" }).ProvideValue (null),
+				Source = (ImageSource)new ImageResourceExtension { Source = "IxneLio.Assets.images.iconIxnelio.png" }.ProvideValue (null),
 				HeightRequest = 38,
 				HorizontalOptions = LayoutOptions.Center
 			};
@@ -111,7 +111,7 @@ namespace IxneLio.Pages
 			validiArea.GestureRecognizers.Add (validiTap);
 			labelValidi = new Label {
 				Style = (Style)resources ["tabLabelSelected"],
-				Text = (string)((IMarkupExtension)new TranslateExtension { Text = "validi" }).ProvideValue (null)
+				Text = (string)new TranslateExtension { Text = "validi" }.ProvideValue (null)
 			};
 			validiArea.Children.Add (labelValidi);
 			tabs.Children.Add (validiArea);
@@ -135,7 +135,7 @@ namespace IxneLio.Pages
 			scadutiArea.GestureRecognizers.Add (scadutiTap);
 			labelScaduti = new Label {
 				Style = (Style)resources ["tabLabelDeselected"],
-				Text = (string)((IMarkupExtension)new TranslateExtension { Text = "scaduti" }).ProvideValue (null)
+				Text = (string)new TranslateExtension { Text = "scaduti" }.ProvideValue (null)
 			};
 			scadutiArea.Children.Add (labelScaduti);
 			tabs.Children.Add (scadutiArea);
@@ -157,9 +157,7 @@ namespace IxneLio.Pages
 			listView.SetBinding (ListView.ItemsSourceProperty, "TicketItems");
 			listView.Refreshing += OnRefresh;
 			listView.ItemTapped += listView_ItemTapped;
-			var ticketTemplate = new DataTemplate ();
-			((IDataTemplate)ticketTemplate).LoadTemplate = new TicketCellTemplate ().LoadDataTemplate;
-			listView.ItemTemplate = ticketTemplate;
+			listView.ItemTemplate = new DataTemplate (new TicketCellTemplate ().LoadDataTemplate);
 			container.Children.Add (listView);
 
 			listViewExpired = new ListView {
@@ -173,9 +171,7 @@ namespace IxneLio.Pages
 			listViewExpired.SetBinding (ListView.ItemsSourceProperty, "TicketItemsExpired");
 			listViewExpired.Refreshing += OnRefresh;
 			listViewExpired.ItemTapped += listViewExpired_ItemTapped;
-			var expiredTemplate = new DataTemplate ();
-			((IDataTemplate)expiredTemplate).LoadTemplate = new TicketCellTemplate ().LoadDataTemplate;
-			listViewExpired.ItemTemplate = expiredTemplate;
+			listViewExpired.ItemTemplate = new DataTemplate (new TicketCellTemplate ().LoadDataTemplate);
 			container.Children.Add (listViewExpired);
 			root.Children.Add (container);
 

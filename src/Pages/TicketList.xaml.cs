@@ -197,7 +197,7 @@ namespace IxneLio.Pages
 					if (!openNewTicket)
 					{
 						//sent, received
-						if (ticketList[i].TicketTransferStatusId == 6 || ticketList[i].TicketTransferStatusId == 1)
+						if (ticketList[i].TicketTransferStatusId == (int)TicketStatusTransferEnum.Pending || ticketList[i].TicketTransferStatusId == (int)TicketStatusTransferEnum.Available)
 						{
 							if (ticketsShowedId.Count > 0 && ticketsShowedId.IndexOf(ticketList[i].TicketId) == -1)
 							{
@@ -291,8 +291,7 @@ namespace IxneLio.Pages
 		}
 		private void DisplayLoading(bool display)
 		{
-			bool status = activityIndicator.IsVisible = activityIndicator.IsRunning = display;
-			activityIndicatorContainer.IsVisible = status;
+			activityIndicatorContainer.IsVisible = activityIndicator.IsVisible = activityIndicator.IsRunning = display;
 		}
 
 		private void listView_ItemTapped(object sender, ItemTappedEventArgs e)

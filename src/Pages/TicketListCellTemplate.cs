@@ -239,7 +239,7 @@ namespace IxneLio.Pages
             private static ImageSource ResourceImage(string source)
             {
                 var extension = new ImageResourceExtension { Source = source };
-                return (ImageSource)((IMarkupExtension)extension).ProvideValue(null);
+                return (ImageSource)extension.ProvideValue(null);
             }
         }
     }

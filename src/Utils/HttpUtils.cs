@@ -103,7 +103,7 @@ namespace IxneLio.Utils
 					} 
 					else 
 					{
-						response.Unauthorized = (int)restResponse.StatusCode == 401;
+						response.Unauthorized = restResponse.StatusCode == System.Net.HttpStatusCode.Unauthorized;
 					}
 				} 
 				catch (Exception e) 

@@ -3,12 +3,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.Specialized;
-using Xamarin.Forms.Internals;
-
-namespace Xamarin.Forms.Internals
-{
-    public interface IDataTemplate { Func<object> LoadTemplate { get; set; } }
-}
 
 namespace Xamarin.Forms
 {
@@ -106,12 +100,10 @@ namespace Xamarin.Forms
         public override IReadOnlyList<Element> LogicalChildren => view == null ? Array.Empty<Element>() : new Element[] { view };
     }
 
-    public class DataTemplate : IDataTemplate
+    public class DataTemplate
     {
-        public DataTemplate() { }
         public DataTemplate(Func<object> loadTemplate) => load = loadTemplate;
         Func<object> load;
-        Func<object> IDataTemplate.LoadTemplate { get => load; set => load = value; }
         public object CreateContent() => load();
     }
 
