@@ -271,7 +271,7 @@ namespace IxneLio.Pages
             }
         }
 
-        private async void accetpTicket_Clicked(object sender, EventArgs e)
+        private async void acceptTicket_Clicked(object sender, EventArgs e)
         {
             var acceptTicket = await DisplayAlert("", AppResources.vuoi_biglietto, "OK", "Cancel");
 

@@ -78,9 +78,9 @@ namespace IxneLio.Pages
 
                 if (responseAuth.Success)
                 {
-                    ApplicationUser ap = responseAuth.Data.ApplicationUser;
-                    ap.WalletUserToken = responseAuth.Data.SecurityToken;
-					AppDataUtils.SaveCurrentApplicationUser(ap);
+                    ApplicationUser applicationUser = responseAuth.Data.ApplicationUser;
+                    applicationUser.WalletUserToken = responseAuth.Data.SecurityToken;
+					AppDataUtils.SaveCurrentApplicationUser(applicationUser);
 					Application.Current.MainPage = App.SetUpCustomTabbedPage();
 				}
 				else

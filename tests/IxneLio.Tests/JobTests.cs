@@ -129,7 +129,7 @@ namespace IxneLio.Tests
 			phone.Tap("transfertButton");
 			Assert.IsType<TransfertPopup>(phone.TopPage);
 			phone.Type("telephoneEntry", "+39 333 987 6543");
-			phone.Tap("tranfertButton");
+			phone.Tap("transfertButton");
 			AssertAlert(phone, "In attesa di accettazione da parte del destinatario");
 			Assert.IsType<TicketList>(phone.TopPage);
 			Assert.Equal(3, TransferStatus(Mario, 1002));
@@ -145,7 +145,7 @@ namespace IxneLio.Tests
 			phone.Tap("transfertButton");
 			Assert.IsType<TransfertPopupIos>(phone.TopPage);
 			phone.Tap("contactsButton");
-			phone.Tap("tranfertButton");
+			phone.Tap("transfertButton");
 			AssertAlert(phone, "In attesa di accettazione da parte del destinatario");
 			Assert.IsType<DetailTicketActive>(phone.TopPage);
 			Assert.Equal(6, TransferStatus(Giulia, 1010));

@@ -67,13 +67,13 @@ namespace IxneLio.Tests
 			phone.Tap("contactsButton");
 			phone.Execute("cancel");
 			phone.Settle();
-			phone.Tap("tranfertButton");
+			phone.Tap("transfertButton");
 			AssertAlert(phone, "non è valido");
 			phone.Type("telephoneEntry", "+39 12");
-			phone.Tap("tranfertButton");
+			phone.Tap("transfertButton");
 			AssertAlert(phone, "non è valido");
 			phone.Type("telephoneEntry", "3000000000");
-			phone.Tap("tranfertButton");
+			phone.Tap("transfertButton");
 			AssertAlert(phone, "Errore durante l'aggiornamento del biglietto");
 			Assert.Equal(1, TransferStatus(Mario, 1002));
 		}

@@ -14,11 +14,11 @@ namespace IxneLio.Pages.Popup
 	[XamlCompilation (XamlCompilationOptions.Compile)]
 	public partial class TransfertPopup : PopupPage
 	{
-		int tickedID;
+		int ticketId;
 		public TransfertPopup (int ticketIDToTransfert)
 		{
 			InitializeComponent ();
-			tickedID = ticketIDToTransfert;
+			ticketId = ticketIDToTransfert;
 			var tapImage = new TapGestureRecognizer();
 			tapImage.Tapped += tapImage_Tapped;
 			img.GestureRecognizers.Add(tapImage);
@@ -34,9 +34,9 @@ namespace IxneLio.Pages.Popup
 			telephoneEntry.Value = await DependencyService.Get<IMobileContact> ().ChooseContact ();
 		}
 			
-		async void tranfertButton_Clicked (object sender, EventArgs e)
+		async void transfertButton_Clicked (object sender, EventArgs e)
 		{
-			ApplicationUser ApplicationUser = AppDataUtils.GetCurrentApplicationUser ();
+			ApplicationUser applicationUser = AppDataUtils.GetCurrentApplicationUser ();
 			string phoneNumber = telephoneEntry.Value ?? "";
 			phoneNumber = phoneNumber.Replace (" ", "").Replace("+39", "");
 			if (!ValidationUtils.IsPhoneNumber (phoneNumber)) {
@@ -46,7 +46,7 @@ namespace IxneLio.Pages.Popup
 			LoadingPopup loading = new LoadingPopup ();
 			await Navigation.PushPopupAsync (loading, true);
 
-			TransferTicketResponse response = await ApiManager.TransferTicket (ApplicationUser.WalletUserToken, phoneNumber, tickedID, false);
+			TransferTicketResponse response = await ApiManager.TransferTicket (applicationUser.WalletUserToken, phoneNumber, ticketId, false);
 
 			await Navigation.RemovePopupPageAsync (loading, true);
 					

@@ -13,12 +13,12 @@ namespace IxneLio.Pages.Popup
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class TransfertPopupIos : ContentPage
     {
-        private int tickedID;
+        private int ticketId;
 
         public TransfertPopupIos(int ticketIDToTransfert)
         {
             InitializeComponent();
-            tickedID = ticketIDToTransfert;
+            ticketId = ticketIDToTransfert;
 
             var imgTapGestureRecognizer = new TapGestureRecognizer();
             imgTapGestureRecognizer.Tapped += tapImage_Tapped;
@@ -38,7 +38,7 @@ namespace IxneLio.Pages.Popup
         }
 
         //transfert ticket
-        private async void tranfertButton_Clicked(object sender, EventArgs e)
+        private async void transfertButton_Clicked(object sender, EventArgs e)
         {
             ApplicationUser appUser = AppDataUtils.GetCurrentApplicationUser();
 
@@ -55,7 +55,7 @@ namespace IxneLio.Pages.Popup
             LoadingPopup loading = new LoadingPopup();
             await Navigation.PushPopupAsync(loading);         
 
-            TransferTicketResponse response = await ApiManager.TransferTicket(appUser.WalletUserToken, phoneNumber, tickedID, false);
+            TransferTicketResponse response = await ApiManager.TransferTicket(appUser.WalletUserToken, phoneNumber, ticketId, false);
 
             await Navigation.RemovePopupPageAsync(loading);
 
