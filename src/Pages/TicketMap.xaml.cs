@@ -55,13 +55,8 @@ namespace IxneLio.Pages
                 return;
             }
 
-            double latitude = 0;
-            double longitude = 0;
-            if (approximateLocations.Count > 0)
-            {
-                latitude = approximateLocations[0].Latitude;
-                longitude = approximateLocations[0].Longitude;
-            }
+            double latitude = approximateLocations[0].Latitude;
+            double longitude = approximateLocations[0].Longitude;
 
 
             var map = new Map(MapSpan.FromCenterAndRadius(new Position(latitude, longitude), Distance.FromKilometers(0.5))) { IsShowingUser = false };
